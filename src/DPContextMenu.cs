@@ -86,7 +86,7 @@ namespace caltelin
             startInfoToUse.UseShellExecute = false;
             startInfoToUse.CreateNoWindow = false;
 
-            Process.Start(startInfoToUse);
+            Process.Start(startInfoToUse).Dispose();
             return true;
         }
 
