@@ -71,9 +71,8 @@ namespace caltelin
             // own quotes, so "share" with a.txt and b.txt and no folder gives: share "a.txt"
             // "b.txt" "".
             string files = (TargetFiles != null && TargetFiles.Length != 0? String.Join("\" \"", TargetFiles) : "");
-            // Joining a one-item array returns TargetFolder unchanged; an empty folder still
-            // passes an empty quoted argument.
-            string folder = (string.IsNullOrEmpty(TargetFolder)? "": String.Join("\" \"", new[] {TargetFolder}));
+            // An empty folder still passes an empty quoted argument.
+            string folder = (string.IsNullOrEmpty(TargetFolder)? "": TargetFolder);
             string parameters = String.Format(pattern, verb, files, folder);
 
             if (_debug)
