@@ -48,8 +48,7 @@ namespace caltelin
 
         protected override void OnGetMenuItems(GetMenuitemsEventArgs e)
         {
-            // If the key or either value is missing, both fields stay null and no menu items are
-            // shown.
+            // If the key or either value is missing, no menu items are shown.
             if (null == _workingDirectory || null == _executable)
             {
                 return;
